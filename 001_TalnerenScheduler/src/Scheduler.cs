@@ -42,7 +42,7 @@ namespace Talneren.Scheduler {
 		}
 
 		public void Start() {
-			Task.Run((Action)RunJobs);
+			Task.Run(RunJobs);
 		}
 
 		private void RunJobs() {
